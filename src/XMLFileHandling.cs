@@ -1988,6 +1988,12 @@ namespace XSLTWordDocument
                 return false;
             };
 
+            writeReportXML(xmlFileName);
+            return true;
+        }
+        /*===============================================================================================*/
+        public static void writeReportXML(String xmlFileName)
+        {
             // Order matters. The section counter and the contentNode field carry state from one
             // section builder to the next.
             createGeneralNodes();
@@ -1998,7 +2004,6 @@ namespace XSLTWordDocument
             createAssessmentNodeNew();
 
             doc.Save(xmlFileName);
-            return true;
         }
     }
 }
