@@ -308,7 +308,7 @@ namespace XSLTWordDocument
             // sourceItemIndex is a 1-based position among all elements of elementType in the
             // document.
             currentNode = inputAwr[node - 1].DocumentNode.Descendants(elementType).Skip(int.Parse(sourceItemIndex)-1).FirstOrDefault();
-            int beginIndex = 0;
+            int beginIndex = int.Parse(sourceItemIndex);
             if (!convertSpecialChar(currentNode.InnerText).StartsWith(expectedText))
             {
                 // If the element at the expected position does not start with the expected text,
@@ -466,9 +466,9 @@ namespace XSLTWordDocument
                 }
             }
 
-            // Flushes the buffered last column of the final record when the loop ended before the
-            // record limit.
-            if (count > 1 && rowIndex < numOfRows ) {
+            // Flushes the buffered last column of the final record when the table ended before a
+            // record past the limit began.
+            if (count > 1 && rowIndex <= numOfRows ) {
                 columnNode = doc.CreateElement("column" + numOfColumn);
                 rowNode.AppendChild(columnNode);
                 columnNode.AppendChild(doc.CreateTextNode(dataString));
