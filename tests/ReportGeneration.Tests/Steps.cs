@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using Xunit;
 
 // Each run sets XDG_CONFIG_HOME, which the process shares, for the domain it starts.
@@ -35,13 +36,13 @@ namespace XSLTWordDocument.Tests
         }
 
         /// <summary>
-        /// Writes root/report.properties, root_path first, then the setting lines given, and opens
-        /// it in a new domain.
+        /// Writes root/report.properties, root_path and contract.startdate (15/01/2014) first, then
+        /// the setting lines given, and opens it in a new domain.
         /// </summary>
         public static Steps Start(string data, params string[] settingLines)
         {
             string root = NewRoot(data);
-            File.WriteAllLines(Path.Combine(root, "report.properties"), new[] { "root_path=" + root }.Concat(settingLines));
+            File.WriteAllLines(Path.Combine(root, "report.properties"), new[] { "root_path=" + root, "contract.startdate=15/01/2014" }.Concat(settingLines));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
             AppDomainSetup setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory };
             AppDomain domain = AppDomain.CreateDomain(root, null, setup);
@@ -62,6 +63,25 @@ namespace XSLTWordDocument.Tests
         public bool WriteXML(string xmlFileName)
         {
             return XMLFileHandling.writeXML(settings, xmlFileName);
+        }
+
+        public void WriteReportXML(String xmlFileName)
+        {
+            XMLFileHandling.writeReportXML(xmlFileName);
+        }
+
+        /// <summary>
+        /// The program's steps up to the report XML: writeXML, which the expiry check stops, then
+        /// writeReportXML behind it. Static, so that the document is read in the caller's domain.
+        /// </summary>
+        public static XmlDocument Report(Steps steps)
+        {
+            string xmlFileName = Path.Combine(steps.Root, "report.xml");
+            Assert.False(steps.WriteXML(xmlFileName));
+            steps.WriteReportXML(xmlFileName);
+            XmlDocument report = new XmlDocument();
+            report.Load(xmlFileName);
+            return report;
         }
     }
 }
