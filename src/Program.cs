@@ -136,6 +136,83 @@ namespace XSLTWordDocument
         }
 
 
+        public static void generateReport(Properties property, string tempFile)
+        {
+            string rootPath = property.get("root_path", "");
+
+            // selects template file infor
+            string dbVersion = property.get("database.version").Substring(0,2);
+            string dbStdby = property.get("database.standby", "no");
+
+            string docTemplate = "";
+            string xsltTemplate = "";
+            string pathForDefaults = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            if (dbVersion == "11")
+            {
+                if (!dbStdby.ToUpper().Equals("YES"))
+                {
+                    docTemplate = property.get("doc_11gtemplate", pathForDefaults + "\\report1V11g.tpl");
+                    xsltTemplate = property.get("doc_11gxslt", pathForDefaults + "\\report1V11g.bin");
+                }
+                else
+                {
+                    docTemplate = property.get("doc_11gtemplate", pathForDefaults + "\\report1V11gStdby.tpl");
+                    xsltTemplate = property.get("doc_11gxslt", pathForDefaults + "\\report1V11gStdby.bin");
+                }
+            }
+            else
+            {
+                docTemplate = property.get("doc_10gtemplate", pathForDefaults + "\\report1V10g.tpl");
+                xsltTemplate = property.get("doc_10gxslt", pathForDefaults + "\\report1V10g.bin");
+            }
+            if (!docTemplate.Contains("\\"))
+            {
+                docTemplate = rootPath + "\\" + docTemplate;
+            }
+            if (!xsltTemplate.Contains("\\"))
+            {
+                xsltTemplate = rootPath + "\\" + xsltTemplate;
+            }
+            string outputFileName = rootPath + "\\" + property.get("output", "output.docx");
+
+            property.Save();
+            StringWriter writer = new StringWriter();
+
+            // generates xml
+            XmlWriter xmlWriter = XmlWriter.Create(writer);
+            try
+            {
+                XslCompiledTransform transform = new XslCompiledTransform();
+                transform.Load(xsltTemplate);
+                transform.Transform(tempFile, xmlWriter);
+
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.LoadXml(writer.ToString());
+
+                // copies the template file to output file
+                System.IO.File.Copy(docTemplate, outputFileName, true);
+
+                // opens document
+                using (WordprocessingDocument package = WordprocessingDocument.Open(outputFileName, true))
+                {
+                    // changes document body with the generated xml
+                    Body body = new Body(xmlDoc.DocumentElement.InnerXml);
+                    package.MainDocumentPart.Document.Body = body;
+                    package.MainDocumentPart.Document.Save();
+                }
+
+                System.IO.File.Delete(tempFile);
+            }
+            catch (FileNotFoundException)
+            {
+                System.Console.Out.WriteLine("Error to load  template files!");
+            }
+            catch (IOException)
+            {
+                System.Console.Out.WriteLine("Error writing file!");
+            }
+        }
+
         static void Main(string[] args)
         {
             if (!licensed())
@@ -154,7 +231,6 @@ namespace XSLTWordDocument
                     string propertyfile = args[0]; ;
                     // 1: loads properies file
                     Properties property = new Properties(propertyfile);
-                    string rootPath = property.get("root_path", "");
                     string tempFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".xml");
 
                     // 2: writes content
@@ -164,78 +240,7 @@ namespace XSLTWordDocument
                     }
 
                     // 3: generates report
-
-                    // selects template file infor
-                    string dbVersion = property.get("database.version").Substring(0,2);
-                    string dbStdby = property.get("database.standby", "no");
-
-                    string docTemplate = "";
-                    string xsltTemplate = "";
-                    string pathForDefaults = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                    if (dbVersion == "11")
-                    {
-                        if (!dbStdby.ToUpper().Equals("YES"))
-                        {
-                            docTemplate = property.get("doc_11gtemplate", pathForDefaults + "\\report1V11g.tpl");
-                            xsltTemplate = property.get("doc_11gxslt", pathForDefaults + "\\report1V11g.bin");
-                        }
-                        else
-                        {
-                            docTemplate = property.get("doc_11gtemplate", pathForDefaults + "\\report1V11gStdby.tpl");
-                            xsltTemplate = property.get("doc_11gxslt", pathForDefaults + "\\report1V11gStdby.bin");
-                        }
-                    }
-                    else
-                    {
-                        docTemplate = property.get("doc_10gtemplate", pathForDefaults + "\\report1V10g.tpl");
-                        xsltTemplate = property.get("doc_10gxslt", pathForDefaults + "\\report1V10g.bin");
-                    }
-                    if (!docTemplate.Contains("\\"))
-                    {
-                        docTemplate = rootPath + "\\" + docTemplate;
-                    }
-                    if (!xsltTemplate.Contains("\\"))
-                    {
-                        xsltTemplate = rootPath + "\\" + xsltTemplate;
-                    }
-                    string outputFileName = rootPath + "\\" + property.get("output", "output.docx");
-
-                    property.Save();
-                    StringWriter writer = new StringWriter();
-
-                    // generates xml
-                    XmlWriter xmlWriter = XmlWriter.Create(writer);
-                    try
-                    {
-                        XslCompiledTransform transform = new XslCompiledTransform();
-                        transform.Load(xsltTemplate);
-                        transform.Transform(tempFile, xmlWriter);
-
-                        XmlDocument xmlDoc = new XmlDocument();
-                        xmlDoc.LoadXml(writer.ToString());
-
-                        // copies the template file to output file
-                        System.IO.File.Copy(docTemplate, outputFileName, true);
-
-                        // opens document
-                        using (WordprocessingDocument package = WordprocessingDocument.Open(outputFileName, true))
-                        {
-                            // changes document body with the generated xml
-                            Body body = new Body(xmlDoc.DocumentElement.InnerXml);
-                            package.MainDocumentPart.Document.Body = body;
-                            package.MainDocumentPart.Document.Save();
-                        }
-
-                        System.IO.File.Delete(tempFile);
-                    }
-                    catch (FileNotFoundException)
-                    {
-                        System.Console.Out.WriteLine("Error to load  template files!");
-                    }
-                    catch (IOException)
-                    {
-                        System.Console.Out.WriteLine("Error writing file!");
-                    }
+                    generateReport(property, tempFile);
                 }
             }
         }
