@@ -70,6 +70,11 @@ namespace XSLTWordDocument.Tests
             XMLFileHandling.writeReportXML(xmlFileName);
         }
 
+        public void GenerateReport(String xmlFileName)
+        {
+            Program.generateReport(settings, xmlFileName);
+        }
+
         /// <summary>
         /// The program's steps up to the report XML: writeXML, which the expiry check stops, then
         /// writeReportXML behind it. Static, so that the document is read in the caller's domain.
