@@ -9,16 +9,14 @@ namespace XSLTWordDocument.Tests
     public class ReportTests
     {
         /// <summary>
-        /// Runs the steps behind the checks on a data folder: writeXML, writeReportXML and
-        /// generateReport, the last on a temp XML file that it deletes.
+        /// Runs the steps behind the checks on a data folder: the report XML, then generateReport
+        /// on it, which deletes it.
         /// </summary>
         static Steps Generate(string data, params string[] settingLines)
         {
             Steps steps = Steps.Start(data, settingLines);
-            string tempFile = Path.Combine(steps.Root, "temp.xml");
-            Assert.False(steps.WriteXML(tempFile));
-            steps.WriteReportXML(tempFile);
-            steps.GenerateReport(tempFile);
+            Steps.Report(steps);
+            steps.GenerateReport(Path.Combine(steps.Root, "report.xml"));
             return steps;
         }
 
@@ -40,7 +38,7 @@ namespace XSLTWordDocument.Tests
             Assert.Contains("name: ORCL", body.Elements<Paragraph>().Select(line => line.InnerText));
             Assert.Contains("select a from t where a > 1", cells);
             Assert.Contains("04-DEC-14 01:00", cells);
-            Assert.False(File.Exists(Path.Combine(steps.Root, "temp.xml")));
+            Assert.False(File.Exists(Path.Combine(steps.Root, "report.xml")));
             string[] settings = File.ReadAllLines(Path.Combine(steps.Root, "report.properties"));
             Assert.Contains("database.version=11.2.0.4.0", settings);
             Assert.Contains("database.standby=no", settings);

@@ -65,12 +65,12 @@ namespace XSLTWordDocument.Tests
             return XMLFileHandling.writeXML(settings, xmlFileName);
         }
 
-        public void WriteReportXML(String xmlFileName)
+        public void WriteReportXML(string xmlFileName)
         {
             XMLFileHandling.writeReportXML(xmlFileName);
         }
 
-        public void GenerateReport(String xmlFileName)
+        public void GenerateReport(string xmlFileName)
         {
             Program.generateReport(settings, xmlFileName);
         }
