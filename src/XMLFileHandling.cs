@@ -529,11 +529,11 @@ namespace XSLTWordDocument
             } 
             else {
                 // Parse for bogus AWR document (interlace structured)
-                currentNode = document.DocumentNode.Descendants(elementType).Skip(int.Parse(expectedIndex) - 1).FirstOrDefault();
                 String correctTagIndex = getCorrectTagOrderInAWR(document, elementType, expectedIndex, expectedValue);
                 if (correctTagIndex == null) {
                     return;
                 }
+                currentNode = document.DocumentNode.Descendants(elementType).Skip(int.Parse(correctTagIndex) - 1).FirstOrDefault();
                 // Advances from the heading to the next table sibling.
                 while (currentNode.Name != "table") {
                     currentNode = currentNode.NextSibling;
@@ -731,14 +731,14 @@ namespace XSLTWordDocument
             attElementId.Value = elementId;
             contentNode.Attributes.Append(attElementId);
 
-            // Positions currentNode at the expected heading before its text is verified. If
-            // verification fails, null is returned.
-            currentNode = inputAwr[node - 1].DocumentNode.Descendants(elementType).Skip(int.Parse(expectedIndex) - 1).FirstOrDefault();
+            // Locates the heading by text near the expected index and positions currentNode at
+            // it. If it is not found, null is returned.
             String correctTagIndex = getCorrectTagOrderInAWR(inputAwr[node - 1], elementType, expectedIndex, expectedValue);
             if (correctTagIndex == null)
             {
                 return null;
             }
+            currentNode = inputAwr[node - 1].DocumentNode.Descendants(elementType).Skip(int.Parse(correctTagIndex) - 1).FirstOrDefault();
             while (currentNode.Name != "table" && currentNode.Name != "tbody")
             {
                 currentNode = currentNode.NextSibling;

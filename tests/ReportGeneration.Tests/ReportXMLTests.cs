@@ -127,6 +127,7 @@ namespace XSLTWordDocument.Tests
 
             Assert.DoesNotContain("<li class='awr'>", File.ReadAllText(Path.Combine(steps.Root, "awr1.html")), StringComparison.OrdinalIgnoreCase);
             Assert.Equal("02,03,04,05,06,07,08,09,0110", Ids(report, "/Report/AWR/*"));
+            // The SQL headings stand one place earlier and are found by the scan.
             AssertValues(report,
                 "/Report/Database/version", "10.2.0.4.0",
                 "/Report/AWR/SnapInfo/row/column3", "09-Dec-14 10:00:00|09-Dec-14 11:00:00",
