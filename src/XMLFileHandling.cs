@@ -484,7 +484,8 @@ namespace XSLTWordDocument
             {
                 // Builds one section per node from inputAwr. All nodes share the same element id,
                 // and null sections, meaning not found, add nothing.
-                contentNode.AppendChild(createXMLFromTableByTag(inputAwr[i - 1], elementName, elementId, elementType, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn));
+                XmlNode node = createXMLFromTableByTag(inputAwr[i - 1], elementName, elementId, elementType, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                if (node != null) contentNode.AppendChild(node);
             }
         }
         /*===============================================================================================*/
@@ -492,7 +493,9 @@ namespace XSLTWordDocument
         {
             for (int i = 1; i <= nodes; i++)
             {
-                contentNode.AppendChild(createXMLFromTableNew(inputAwr[i - 1], elementName, elementId, tableHeaderType, expectedTableIndex, expectedCellRow, expectedCellColumn, expectedCellValue, fromRow, fromColumn, toRow, toColumn));
+                // A table not found gives null and adds nothing.
+                XmlNode node = createXMLFromTableNew(inputAwr[i - 1], elementName, elementId, tableHeaderType, expectedTableIndex, expectedCellRow, expectedCellColumn, expectedCellValue, fromRow, fromColumn, toRow, toColumn);
+                if (node != null) contentNode.AppendChild(node);
             }
         }
         /*===============================================================================================*/
@@ -842,14 +845,17 @@ namespace XSLTWordDocument
             // node is not listed again for a later one.
             for (int i = 1; i <= nodes; i++)
             {
+                XmlNode node;
                 if (dbRelease.Equals("11"))
                 {
-                    contentNode.AppendChild(createXMLForSqlList("Complete List of SQL Text", elementName, i.ToString().PadLeft(2, '0') + elementId, i, "h3", "26"));
+                    node = createXMLForSqlList("Complete List of SQL Text", elementName, i.ToString().PadLeft(2, '0') + elementId, i, "h3", "26");
                 }
                 else
                 {
-                    contentNode.AppendChild(createXMLForSqlList("Complete List of SQL Text", elementName, i.ToString().PadLeft(2, '0') + elementId, i, "h3", "17"));
+                    node = createXMLForSqlList("Complete List of SQL Text", elementName, i.ToString().PadLeft(2, '0') + elementId, i, "h3", "17");
                 }
+                // A node whose AWR lacks the SQL text heading adds nothing.
+                if (node != null) contentNode.AppendChild(node);
             }
         }
 

@@ -138,6 +138,18 @@ namespace XSLTWordDocument.Tests
         }
 
         [Fact]
+        public void SectionsNotFoundAreLeftOut()
+        {
+            Steps steps = Steps.Start("primary10");
+            string awr = Path.Combine(steps.Root, "awr1.html");
+            File.WriteAllText(awr, File.ReadAllText(awr).Replace("<th>Event</th>", "<th>E</th>").Replace("CPU Time", "C").Replace("Complete List", "L"));
+            XmlDocument report = Steps.Report(steps);
+
+            Assert.Equal("02,03,05,07,08,09", Ids(report, "/Report/AWR/*"));
+            AssertValues(report, "/Report/AWR/SQLByGets/row/column7", "a2|a3");
+        }
+
+        [Fact]
         public void AwrFilesFoundThroughThePrefix()
         {
             Steps steps = Steps.Start("primary10", "database.awr_prefix=awr\\rpt_");
