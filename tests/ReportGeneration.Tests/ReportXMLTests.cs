@@ -180,6 +180,7 @@ namespace XSLTWordDocument.Tests
             DateTime start = new DateTime(2014, 1, 15);
             Assert.Equal(2, XMLFileHandling.GetMonthsBetween(start, new DateTime(2014, 3, 14)));
             Assert.Equal(1, XMLFileHandling.GetMonthsBetween(start, new DateTime(2014, 3, 13)));
+            Assert.Equal(2, XMLFileHandling.GetMonthsBetween(start, new DateTime(2014, 3, 31)));
             Assert.Equal(1, XMLFileHandling.GetMonthsBetween(new DateTime(2014, 3, 13), start));
             Assert.Equal(0, XMLFileHandling.GetMonthsBetween(start, start));
         }
