@@ -140,8 +140,8 @@ namespace XSLTWordDocument
         {
             string rootPath = property.get("root_path", "");
 
-            // selects template file infor
-            string dbVersion = property.get("database.version").Substring(0,2);
+            // selects template file infor; a standby without a readable release is release 11
+            string dbVersion = property.get("database.version", "11").Substring(0,2);
             string dbStdby = property.get("database.standby", "no");
 
             string docTemplate = "";
@@ -200,8 +200,6 @@ namespace XSLTWordDocument
                     package.MainDocumentPart.Document.Body = body;
                     package.MainDocumentPart.Document.Save();
                 }
-
-                System.IO.File.Delete(tempFile);
             }
             catch (FileNotFoundException)
             {
@@ -210,6 +208,10 @@ namespace XSLTWordDocument
             catch (IOException)
             {
                 System.Console.Out.WriteLine("Error writing file!");
+            }
+            finally
+            {
+                System.IO.File.Delete(tempFile);
             }
         }
 
