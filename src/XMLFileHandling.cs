@@ -1886,11 +1886,13 @@ namespace XSLTWordDocument
             {
                 // Fallback when a named AWR file is missing. The prefix splits into a folder and a
                 // name start. For example, "awr\\rpt_" searches rootPath\awr for "rpt_*.html".
-                // Files are used only when their count equals the node count, and node i takes the
-                // first file containing "_i_".
+                // Files are used only when their count equals the node count, else loading fails,
+                // and node i takes the first file containing "_i_".
                 String prefix = config.get("database.awr_prefix", "");
                 if (!prefix.Equals(""))
                 {
+                    // The files found replace those of the nodes loaded before the missing one.
+                    inputAwr.Clear();
                     String[] files = Directory.GetFiles(rootPath + "\\" + prefix.Substring(0, Math.Max(prefix.LastIndexOf("\\"), 0)), prefix.Substring(prefix.LastIndexOf("\\") + 1) + "*.html");
                     if (files.Count() == nodes)
                     {
@@ -1906,6 +1908,11 @@ namespace XSLTWordDocument
                                 }
                             }
                         }
+                    }
+                    else
+                    {
+                        Console.Out.WriteLine("Error to load  AWR file!");
+                        return false;
                     }
                 }
                 else
