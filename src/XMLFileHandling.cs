@@ -642,10 +642,10 @@ namespace XSLTWordDocument
                     if (!(backupMode.Equals("") && backupPiece.Equals("") && backupDevice.Equals("") && backupError.Equals("") )
                         || ignoreNullBackupSetOption.ToUpper().Equals("YES") )
                     {
-                        String backSetName = inputDBInfo.DocumentNode.SelectSingleNode("//" + elementType + "[" + correctTableIndex + "]/tr[" + i + "]/td[1]").InnerText;
+                        String backupSetName = inputDBInfo.DocumentNode.SelectSingleNode("//" + elementType + "[" + correctTableIndex + "]/tr[" + i + "]/td[1]").InnerText;
                         // Deduplicates on the raw first-cell text, shared with the backup info
                         // pass below.
-                        if ( backupSetList.IndexOf(backSetName) == -1)
+                        if ( backupSetList.IndexOf(backupSetName) == -1)
                         {
                             rowNode = doc.CreateElement("row");
                             att = doc.CreateAttribute("id");
@@ -659,7 +659,7 @@ namespace XSLTWordDocument
                                 columnNode.AppendChild(doc.CreateTextNode(convertSpecialChar(value)));
                                 rowNode.AppendChild(columnNode);
                             }
-                            backupSetList.Add(backSetName);
+                            backupSetList.Add(backupSetName);
                         }
                     }
 
@@ -698,8 +698,8 @@ namespace XSLTWordDocument
                             if (!(backupMode.Equals("") && backupPiece.Equals("") && backupDevice.Equals("") && backupError.Equals(""))
                                 || ignoreNullBackupSetOption.ToUpper().Equals("YES"))
                             {
-                                String backSetName = inputBackupInfo.DocumentNode.SelectSingleNode("//" + elementType + "[" + currentTableIndex + "]/tr[" + i + "]/td[1]").InnerText;
-                                if (backupSetList.IndexOf(backSetName) == -1)
+                                String backupSetName = inputBackupInfo.DocumentNode.SelectSingleNode("//" + elementType + "[" + currentTableIndex + "]/tr[" + i + "]/td[1]").InnerText;
+                                if (backupSetList.IndexOf(backupSetName) == -1)
                                 {
                                     rowNode = doc.CreateElement("row");
                                     att = doc.CreateAttribute("id");
@@ -715,7 +715,7 @@ namespace XSLTWordDocument
                                         columnNode.AppendChild(doc.CreateTextNode(convertSpecialChar(value)));
                                         rowNode.AppendChild(columnNode);
                                     }
-                                    backupSetList.Add(backSetName);
+                                    backupSetList.Add(backupSetName);
                                 }
                             }
                         }
@@ -1109,12 +1109,12 @@ namespace XSLTWordDocument
             XmlNode monthYearNode = doc.CreateElement("monthyear");
             monthYearNode.AppendChild(doc.CreateTextNode(String.Format("{0:MM/yyyy}", currentTime)));
             contentNode.AppendChild(monthYearNode);
-            XmlNode fistdayLastMonthNode = doc.CreateElement("firstdaylastmonth");
-            fistdayLastMonthNode.AppendChild(doc.CreateTextNode(String.Format("{0:dd/MM/yyyy}", firstDayOfLastMonth)));
-            contentNode.AppendChild(fistdayLastMonthNode);
-            XmlNode lastdatLastMonthNode = doc.CreateElement("lastdaylastmonth");
-            lastdatLastMonthNode.AppendChild(doc.CreateTextNode(String.Format("{0:dd/MM/yyyy}", lastDayOfLastMonth)));
-            contentNode.AppendChild(lastdatLastMonthNode);
+            XmlNode firstDayOfLastMonthNode = doc.CreateElement("firstdaylastmonth");
+            firstDayOfLastMonthNode.AppendChild(doc.CreateTextNode(String.Format("{0:dd/MM/yyyy}", firstDayOfLastMonth)));
+            contentNode.AppendChild(firstDayOfLastMonthNode);
+            XmlNode lastDayOfLastMonthNode = doc.CreateElement("lastdaylastmonth");
+            lastDayOfLastMonthNode.AppendChild(doc.CreateTextNode(String.Format("{0:dd/MM/yyyy}", lastDayOfLastMonth)));
+            contentNode.AppendChild(lastDayOfLastMonthNode);
             XmlNode firstdayOfContractMonthNode = doc.CreateElement("firstdayofcontractmonth");
             firstdayOfContractMonthNode.AppendChild(doc.CreateTextNode(String.Format("{0:dd/MM/yyyy}", startContractDate.AddMonths(monthOfContract - 1))));
             contentNode.AppendChild(firstdayOfContractMonthNode);
@@ -1260,7 +1260,7 @@ namespace XSLTWordDocument
             rootNode.AppendChild(contentNode);
             String elementId;
             String tableHeaderType;
-            String nodeId;
+            String elementName;
             String elementType;
             String expectedIndex;
             String expectedValue;
@@ -1279,7 +1279,7 @@ namespace XSLTWordDocument
                 {
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
                     tableHeaderType = "WithHeader";
-                    nodeId = "SnapInfo";
+                    elementName = "SnapInfo";
                     expectedIndex = "3";
                     expectedValue = "Snap Id";
                     cellRow = 1;
@@ -1289,12 +1289,12 @@ namespace XSLTWordDocument
                     // toRow is inclusive. fromRow 2 and toRow 3 take two data rows.
                     toRow = fromRow + 1;
                     toColumn = fromColumn + 4;
-                    writeXMLForTableType(nodeId, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                    writeXMLForTableType(elementName, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
                     sectionIndex++;
 
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
                     tableHeaderType = "NoHeader";
-                    nodeId = "InstanceEfficiency";
+                    elementName = "InstanceEfficiency";
                     expectedIndex = "6";
                     expectedValue = "Buffer Nowait %:";
                     cellRow = 1;
@@ -1303,12 +1303,12 @@ namespace XSLTWordDocument
                     fromColumn = 1;
                     toRow = fromRow + 4;
                     toColumn = fromColumn + 3;
-                    writeXMLForTableType(nodeId, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                    writeXMLForTableType(elementName, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
                     sectionIndex++;
 
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
                     tableHeaderType = "WithHeader";
-                    nodeId = "Top5Events";
+                    elementName = "Top5Events";
                     expectedIndex = "8";
                     expectedValue = "Event";
                     cellRow = 1;
@@ -1317,11 +1317,11 @@ namespace XSLTWordDocument
                     fromColumn = 1;
                     toRow = fromRow + 4;
                     toColumn = fromColumn + 5;
-                    writeXMLForTableType(nodeId, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                    writeXMLForTableType(elementName, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
                     sectionIndex++;
 
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
-                    nodeId = "SQLByElapsed";
+                    elementName = "SQLByElapsed";
                     elementType = "h3";
                     expectedIndex = "15";
                     expectedValue = "SQL ordered by Elapsed Time";
@@ -1329,11 +1329,11 @@ namespace XSLTWordDocument
                     fromColumn = 1;
                     toRow = fromRow + 2;
                     toColumn = fromColumn + 8;
-                    writeXMLForTagNotTable(nodeId, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                    writeXMLForTagNotTable(elementName, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
                     sectionIndex++;
 
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
-                    nodeId = "SQLByCPU";
+                    elementName = "SQLByCPU";
                     elementType = "h3";
                     expectedIndex = "16";
                     expectedValue = "SQL ordered by CPU Time";
@@ -1341,11 +1341,11 @@ namespace XSLTWordDocument
                     fromColumn = 1;
                     toRow = fromRow + 2;
                     toColumn = fromColumn + 9;
-                    writeXMLForTagNotTable(nodeId, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                    writeXMLForTagNotTable(elementName, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
                     sectionIndex++;
 
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
-                    nodeId = "SQLByGets";
+                    elementName = "SQLByGets";
                     elementType = "h3";
                     expectedIndex = "18";
                     expectedValue = "SQL ordered by Gets";
@@ -1353,11 +1353,11 @@ namespace XSLTWordDocument
                     fromColumn = 1;
                     toRow = fromRow + 2;
                     toColumn = fromColumn + 9;
-                    writeXMLForTagNotTable(nodeId, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                    writeXMLForTagNotTable(elementName, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
                     sectionIndex++;
 
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
-                    nodeId = "SQLByReads";
+                    elementName = "SQLByReads";
                     elementType = "h3";
                     expectedIndex = "19";
                     expectedValue = "SQL ordered by Reads";
@@ -1365,11 +1365,11 @@ namespace XSLTWordDocument
                     fromColumn = 1;
                     toRow = fromRow + 2;
                     toColumn = fromColumn + 9;
-                    writeXMLForTagNotTable(nodeId, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                    writeXMLForTagNotTable(elementName, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
                     sectionIndex++;
 
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
-                    nodeId = "SQLByExecutions";
+                    elementName = "SQLByExecutions";
                     elementType = "h3";
                     expectedIndex = "21";
                     expectedValue = "SQL ordered by Executions";
@@ -1377,13 +1377,13 @@ namespace XSLTWordDocument
                     fromColumn = 1;
                     toRow = fromRow + 2;
                     toColumn = fromColumn + 8;
-                    writeXMLForTagNotTable(nodeId, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                    writeXMLForTagNotTable(elementName, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
                 }
                 else
                 {
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
                     tableHeaderType = "WithHeader";
-                    nodeId = "SnapInfo";
+                    elementName = "SnapInfo";
                     expectedIndex = "4";
                     expectedValue = "Snap Id";
                     cellRow = 1;
@@ -1392,12 +1392,12 @@ namespace XSLTWordDocument
                     fromColumn = 1;
                     toRow = fromRow + 1;
                     toColumn = fromColumn + 4;
-                    writeXMLForTableType(nodeId, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                    writeXMLForTableType(elementName, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
                     sectionIndex++;
 
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
                     tableHeaderType = "NoHeader";
-                    nodeId = "InstanceEfficiency";
+                    elementName = "InstanceEfficiency";
                     expectedIndex = "8";
                     expectedValue = "Buffer Nowait %:";
                     cellRow = 1;
@@ -1406,12 +1406,12 @@ namespace XSLTWordDocument
                     fromColumn = 1;
                     toRow = fromRow + 4;
                     toColumn = fromColumn + 3;
-                    writeXMLForTableType(nodeId, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                    writeXMLForTableType(elementName, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
                     sectionIndex++;
 
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
                     tableHeaderType = "WithHeader";
-                    nodeId = "Top5Events";
+                    elementName = "Top5Events";
                     expectedIndex = "10";
                     expectedValue = "Event";
                     cellRow = 1;
@@ -1420,7 +1420,7 @@ namespace XSLTWordDocument
                     fromColumn = 1;
                     toRow = fromRow + 4;
                     toColumn = fromColumn + 4;
-                    writeXMLForTableType(nodeId, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                    writeXMLForTableType(elementName, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
                     sectionIndex++;
 
                     elementId = sectionIndex.ToString().PadLeft(2, '0');
@@ -1452,7 +1452,7 @@ namespace XSLTWordDocument
                 sectionIndex++;
                 elementId = sectionIndex.ToString().PadLeft(2, '0');
                 tableHeaderType = "WithHeader";
-                nodeId = "SnapInfo";
+                elementName = "SnapInfo";
                 expectedIndex = "2";
                 expectedValue = "Snap Id";
                 cellRow = 1;
@@ -1461,12 +1461,12 @@ namespace XSLTWordDocument
                 fromColumn = 1;
                 toRow = fromRow + 1;
                 toColumn = fromColumn + 4;
-                writeXMLForTableType(nodeId, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                writeXMLForTableType(elementName, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
                 sectionIndex++;
 
                 elementId = sectionIndex.ToString().PadLeft(2, '0');
                 tableHeaderType = "NoHeader";
-                nodeId = "InstanceEfficiency";
+                elementName = "InstanceEfficiency";
                 expectedIndex = "6";
                 expectedValue = "Buffer Nowait %:";
                 cellRow = 1;
@@ -1475,12 +1475,12 @@ namespace XSLTWordDocument
                 fromColumn = 1;
                 toRow = fromRow + 4;
                 toColumn = fromColumn + 3;
-                writeXMLForTableType(nodeId, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                writeXMLForTableType(elementName, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
                 sectionIndex++;
 
                 elementId = sectionIndex.ToString().PadLeft(2, '0');
                 tableHeaderType = "WithHeader";
-                nodeId = "Top5Events";
+                elementName = "Top5Events";
                 expectedIndex = "8";
                 expectedValue = "Event";
                 cellRow = 1;
@@ -1489,11 +1489,11 @@ namespace XSLTWordDocument
                 fromColumn = 1;
                 toRow = fromRow + 4;
                 toColumn = fromColumn + 5;
-                writeXMLForTableType(nodeId, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                writeXMLForTableType(elementName, elementId, tableHeaderType, nodes, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
                 sectionIndex++;
 
                 elementId = sectionIndex.ToString().PadLeft(2, '0');
-                nodeId = "SQLByElapsed";
+                elementName = "SQLByElapsed";
                 elementType = "h3";
                 expectedIndex = "9";
                 expectedValue = "SQL ordered by Elapsed Time";
@@ -1501,11 +1501,11 @@ namespace XSLTWordDocument
                 fromColumn = 1;
                 toRow = fromRow + 2;
                 toColumn = fromColumn + 7;
-                writeXMLForTagNotTable(nodeId, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                writeXMLForTagNotTable(elementName, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
                 sectionIndex++;
 
                 elementId = sectionIndex.ToString().PadLeft(2, '0');
-                nodeId = "SQLByCPU";
+                elementName = "SQLByCPU";
                 elementType = "h3";
                 expectedIndex = "10";
                 expectedValue = "SQL ordered by CPU Time";
@@ -1513,11 +1513,11 @@ namespace XSLTWordDocument
                 fromColumn = 1;
                 toRow = fromRow + 2;
                 toColumn = fromColumn + 7;
-                writeXMLForTagNotTable(nodeId, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                writeXMLForTagNotTable(elementName, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
                 sectionIndex++;
 
                 elementId = sectionIndex.ToString().PadLeft(2, '0');
-                nodeId = "SQLByGets";
+                elementName = "SQLByGets";
                 elementType = "h3";
                 expectedIndex = "11";
                 expectedValue = "SQL ordered by Gets";
@@ -1525,11 +1525,11 @@ namespace XSLTWordDocument
                 fromColumn = 1;
                 toRow = fromRow + 2;
                 toColumn = fromColumn + 8;
-                writeXMLForTagNotTable(nodeId, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                writeXMLForTagNotTable(elementName, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
                 sectionIndex++;
 
                 elementId = sectionIndex.ToString().PadLeft(2, '0');
-                nodeId = "SQLByReads";
+                elementName = "SQLByReads";
                 elementType = "h3";
                 expectedIndex = "12";
                 expectedValue = "SQL ordered by Reads";
@@ -1537,11 +1537,11 @@ namespace XSLTWordDocument
                 fromColumn = 1;
                 toRow = fromRow + 2;
                 toColumn = fromColumn + 8;
-                writeXMLForTagNotTable(nodeId, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                writeXMLForTagNotTable(elementName, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
                 sectionIndex++;
 
                 elementId = sectionIndex.ToString().PadLeft(2, '0');
-                nodeId = "SQLByExecutions";
+                elementName = "SQLByExecutions";
                 elementType = "h3";
                 expectedIndex = "13";
                 expectedValue = "SQL ordered by Executions";
@@ -1549,7 +1549,7 @@ namespace XSLTWordDocument
                 fromColumn = 1;
                 toRow = fromRow + 2;
                 toColumn = fromColumn + 7;
-                writeXMLForTagNotTable(nodeId, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                writeXMLForTagNotTable(elementName, elementId, elementType, nodes, expectedIndex, expectedValue, fromRow, fromColumn, toRow, toColumn);
             }
 
             // The SQL text list is only built for primaries. Standby runs never fill sqlIdList.
@@ -1569,7 +1569,7 @@ namespace XSLTWordDocument
             int toColumn;
             String tableHeaderType;
             String elementId;
-            String nodeId;
+            String elementName;
             String expectedIndex;
             String expectedValue;
             int cellRow;
@@ -1585,7 +1585,7 @@ namespace XSLTWordDocument
             }
             tableHeaderType = "WithHeader";
             elementId = "0002";
-            nodeId = "IndexToBeRebalance";
+            elementName = "IndexToBeRebalance";
             expectedIndex = "10";
             expectedValue = "TABLESPACE_NAME";
             cellRow = 1;
@@ -1595,12 +1595,12 @@ namespace XSLTWordDocument
             toRow = fromRow + 4;
             toColumn = fromColumn + 7;
 
-            node = createXMLFromTableNew(inputDBInfo, nodeId, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+            node = createXMLFromTableNew(inputDBInfo, elementName, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
             if ( node != null ) rootNode.AppendChild(node);
 
             tableHeaderType = "WithHeader";
             elementId = "0003";
-            nodeId = "AccountsWithDBARole";
+            elementName = "AccountsWithDBARole";
             expectedIndex = "8";
             expectedValue = "GRANTEE";
             cellRow = 1;
@@ -1611,13 +1611,13 @@ namespace XSLTWordDocument
             toRow = 0;
             toColumn = fromColumn + 2;
 
-            node = createXMLFromTableNew(inputDBInfo, nodeId, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+            node = createXMLFromTableNew(inputDBInfo, elementName, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
             if (node != null) rootNode.AppendChild(node);
 
 
             tableHeaderType = "WithHeader";
             elementId = "0004";
-            nodeId = "Profile";
+            elementName = "Profile";
             expectedIndex = "9";
             expectedValue = "PROFILE";
             cellRow = 1;
@@ -1627,7 +1627,7 @@ namespace XSLTWordDocument
             toRow = 0;
             toColumn = fromColumn + 3;
 
-            node = createXMLFromTableNew(inputDBInfo, nodeId, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+            node = createXMLFromTableNew(inputDBInfo, elementName, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
             if (node != null) rootNode.AppendChild(node);
         }
         /*===============================================================================================*/
@@ -1637,7 +1637,7 @@ namespace XSLTWordDocument
 
             String tableHeaderType;
             String elementId;
-            String nodeId;
+            String elementName;
             String expectedIndex;
             String expectedValue;
             int cellRow;
@@ -1653,7 +1653,7 @@ namespace XSLTWordDocument
             {
                 tableHeaderType = "NoHeader";
                 elementId = "0005";
-                nodeId = "Cluster";
+                elementName = "Cluster";
                 expectedIndex = "1";
                 expectedValue = "";
                 cellRow = 0;
@@ -1663,13 +1663,13 @@ namespace XSLTWordDocument
                 // One row per node, starting at the first row because the table has no header.
                 toRow = fromRow + nodes - 1;
                 toColumn = fromColumn;
-                contentNode.AppendChild(createXMLFromTableNew(inputClusterInfo, nodeId, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn));
+                contentNode.AppendChild(createXMLFromTableNew(inputClusterInfo, elementName, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn));
                 contentNode.AppendChild(readTextFiles(rootPath + "\\" + config.get("crsstat_log","crs_stat.log"), "0006"));
             }
 
             tableHeaderType = "WithHeader";
             elementId = "0007";
-            nodeId = "InstanceRole";
+            elementName = "InstanceRole";
             expectedIndex = "3";
             expectedValue = "";
             cellRow = 0;
@@ -1680,7 +1680,7 @@ namespace XSLTWordDocument
             toRow = fromRow + nodes - 1;
             toColumn = fromColumn + 4;
 
-            contentNode.AppendChild(createXMLFromTableNew(inputDBInfo, nodeId, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn));
+            contentNode.AppendChild(createXMLFromTableNew(inputDBInfo, elementName, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn));
 
             rootNode.AppendChild(contentNode);
         }
@@ -1694,7 +1694,7 @@ namespace XSLTWordDocument
             int toColumn;
             String tableHeaderType;
             String elementId;
-            String nodeId;
+            String elementName;
             String expectedIndex;
             String expectedValue;
             int cellRow;
@@ -1711,7 +1711,7 @@ namespace XSLTWordDocument
                 // Each node's disk table is the table at that node's position. Ids append the node
                 // number, e.g. "000802".
                 elementId = "0008" + i.ToString().PadLeft(2, '0');
-                nodeId = "DiskNode";
+                elementName = "DiskNode";
                 expectedIndex = i.ToString();
                 expectedValue = "";
                 cellRow = 0;
@@ -1720,7 +1720,7 @@ namespace XSLTWordDocument
                 fromColumn = 1;
                 toRow = 0;
                 toColumn = fromColumn + 5;
-                contentNode.AppendChild(createXMLFromTableNew(inputDiskUsageInfo, nodeId, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn));
+                contentNode.AppendChild(createXMLFromTableNew(inputDiskUsageInfo, elementName, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn));
             }
 
             if (isASM.ToUpper().Equals("YES"))
@@ -1729,7 +1729,7 @@ namespace XSLTWordDocument
                 // The ASM table takes the id after the last node. For example, 2 nodes give
                 // "000803".
                 elementId = "0008" + (nodes + 1).ToString().PadLeft(2, '0');
-                nodeId = "DiskASM";
+                elementName = "DiskASM";
                 expectedIndex = "4";
                 expectedValue = "ASM NAME";
                 cellRow = 0;
@@ -1738,7 +1738,7 @@ namespace XSLTWordDocument
                 fromColumn = 1;
                 toRow = 0;
                 toColumn = fromColumn + 4;
-                XmlNode node = createXMLFromTableNew(inputDBInfo, nodeId, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
+                XmlNode node = createXMLFromTableNew(inputDBInfo, elementName, elementId, tableHeaderType, expectedIndex, cellRow, cellColumn, expectedValue, fromRow, fromColumn, toRow, toColumn);
                 // The ASM table is appended to the report root, not under DiskUsage.
                 if (node != null) rootNode.AppendChild(node);
             }
@@ -1818,10 +1818,10 @@ namespace XSLTWordDocument
         /// </summary>
         private static XmlNode createAssessmentItem(String elementName, String defaultResult, String defaultComment)
         {
-            XmlNode assessmentClusterNode = doc.CreateElement(elementName);
+            XmlNode assessmentItemNode = doc.CreateElement(elementName);
             // The item is appended to the current section here, and the caller appends it again.
             // The item stays where the caller places it.
-            contentNode.AppendChild(assessmentClusterNode);
+            contentNode.AppendChild(assessmentItemNode);
             
             XmlNode resultNode = doc.CreateElement("result");
             String resultValue = config.get("assessment." + elementName.ToLower()+ ".result");
@@ -1843,7 +1843,7 @@ namespace XSLTWordDocument
                 }
             }
 
-            assessmentClusterNode.AppendChild(resultNode);
+            assessmentItemNode.AppendChild(resultNode);
             resultNode = doc.CreateElement("comment");
             resultValue = config.get("assessment." + elementName.ToLower() + ".comment");
             if (resultValue == null)
@@ -1865,8 +1865,8 @@ namespace XSLTWordDocument
                 }
             }
 
-            assessmentClusterNode.AppendChild(resultNode);
-            return assessmentClusterNode;
+            assessmentItemNode.AppendChild(resultNode);
+            return assessmentItemNode;
         }
         /*===============================================================================================*/
         private static Boolean loadFiles(HtmlWeb web)
