@@ -230,7 +230,7 @@ namespace XSLTWordDocument
                 }
                 else
                 {
-                    string propertyfile = args[0]; ;
+                    string propertyfile = args[0];
                     // 1: loads properies file
                     Properties property = new Properties(propertyfile);
                     string tempFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".xml");

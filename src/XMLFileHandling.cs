@@ -1699,7 +1699,6 @@ namespace XSLTWordDocument
             String expectedValue;
             int cellRow;
             int cellColumn;
-            String elementIdWithType = sectionIndex.ToString().PadLeft(2, '0');
 
             contentNode = doc.CreateElement("DiskUsage");
             rootNode.AppendChild(contentNode);
@@ -1747,7 +1746,6 @@ namespace XSLTWordDocument
         private static void createAssessmentNode()
         {
             sectionIndex++;
-            String elementId = sectionIndex.ToString().PadLeft(2, '0');
 
             contentNode = doc.CreateElement("Assessment");
             rootNode.AppendChild(contentNode);
@@ -1831,7 +1829,6 @@ namespace XSLTWordDocument
             }
 
             String[] resultData = resultValue.Split('|');
-            int resultCount = 1;
             foreach (String item in resultData)
             {
                 if (!convertSpecialChar(item).Equals(""))
@@ -1839,7 +1836,6 @@ namespace XSLTWordDocument
                     XmlNode rowNode = doc.CreateElement("row");
                     rowNode.AppendChild(doc.CreateTextNode(convertSpecialChar(item)));
                     resultNode.AppendChild(rowNode);
-                    resultCount++;
                 }
             }
 
@@ -1852,7 +1848,6 @@ namespace XSLTWordDocument
             }
 
             String[] commentData = resultValue.Split('|');
-            int commentCount = 1;
             foreach (String item in commentData)
             {
                 if (!convertSpecialChar(item).Equals(""))
@@ -1860,8 +1855,6 @@ namespace XSLTWordDocument
                     XmlNode rowNode = doc.CreateElement("row");
                     rowNode.AppendChild(doc.CreateTextNode(convertSpecialChar(item)));
                     resultNode.AppendChild(rowNode);
-                    commentCount++;
-
                 }
             }
 
@@ -1882,7 +1875,7 @@ namespace XSLTWordDocument
                     inputAwr.Add(web.Load(filename));
                 }
             }
-            catch (FileNotFoundException e)
+            catch (FileNotFoundException)
             {
                 // Fallback when a named AWR file is missing. The prefix splits into a folder and a
                 // name start. For example, "awr\\rpt_" searches rootPath\awr for "rpt_*.html".
@@ -1927,7 +1920,7 @@ namespace XSLTWordDocument
                 // db_info is required. Everything from general properties onward reads it.
                 inputDBInfo = web.Load(rootPath + "\\" + config.get("database.db_info", "db_info.html"));
             }
-            catch (FileNotFoundException e)
+            catch (FileNotFoundException)
             {
                 Console.Out.WriteLine("Error to load db_info file!");
                 return false;
@@ -1939,7 +1932,7 @@ namespace XSLTWordDocument
                 {
                     inputClusterInfo = web.Load(rootPath + "\\" + config.get("database.cluster_info", "cluster_info.html"));
                 }
-                catch (FileNotFoundException e)
+                catch (FileNotFoundException)
                 {
                     Console.Out.WriteLine("Error to load cluster_info file!");
                     return false;
@@ -1950,7 +1943,7 @@ namespace XSLTWordDocument
             {
                 inputDiskUsageInfo = web.Load(rootPath + "\\" + config.get("database.disk_usage", "disk_usage.html"));
             }
-            catch (FileNotFoundException e)
+            catch (FileNotFoundException)
             {
                 Console.Out.WriteLine("Error to load disk usage file!");
                 return false;
@@ -1962,7 +1955,7 @@ namespace XSLTWordDocument
                 // listed.
                 inputBackupInfo = web.Load(rootPath + "\\" + config.get("database.backup_info", "backup_info.html"));
             }
-            catch (FileNotFoundException e)
+            catch (FileNotFoundException)
             {
                 Console.Out.WriteLine("Backup info file not loaded!");
                 inputBackupInfo = null;
