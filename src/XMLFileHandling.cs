@@ -872,12 +872,13 @@ namespace XSLTWordDocument
 
             // Raw calendar month gap to the day after the end date. For example, 15/01 to 14/03
             // gives 2, and 15/01 to 31/03 gives 3 (to 01/04).
-            int monthDiff = Math.Abs((to.AddDays(1).Year * 12 + (to.AddDays(1).Month - 1)) - (from.Year * 12 + (from.Month - 1)));
+            DateTime dayAfterEnd = to.AddDays(1);
+            int monthDiff = Math.Abs((dayAfterEnd.Year * 12 + (dayAfterEnd.Month - 1)) - (from.Year * 12 + (from.Month - 1)));
 
             // One month is dropped when the last month is not complete, counting the end date as
             // inclusive. 15/01 to 14/03 stays 2, because 15/03 is not after 15/03. 15/01 to 13/03
             // becomes 1, and 15/01 to 31/03 becomes 2.
-            if (from.AddMonths(monthDiff) > to.AddDays(1) || to.AddDays(1).Day < from.Day)
+            if (from.AddMonths(monthDiff) > dayAfterEnd || dayAfterEnd.Day < from.Day)
             {
                 return monthDiff - 1;
             }
